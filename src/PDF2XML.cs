@@ -242,10 +242,16 @@ public abstract class PDF2XML
         }
         ~Document()
         {
-            // The finalizer runs on the finalizer thread, and a non-zero code from Close_ makes
-            // Verify throw there. Calling Close explicitly once the document is done with keeps
-            // this path to the already-closed case, where it does nothing.
-            Close();
+            // The finalizer runs on the finalizer thread, where an exception from Verify would end
+            // the process, so a non-zero code from Close_ is dropped here. Calling Close explicitly
+            // once the document is done with is the way to see that code.
+            try
+            {
+                Close();
+            }
+            catch (IXRORIO.Exception)
+            {
+            }
         }
         #endregion
 
