@@ -260,19 +260,23 @@ public abstract class PDF2XML
         {
             uint pagesNum = 0;
             PDF2XML.Verify(GetPagesNum_(docID, ref pagesNum));
+            GC.KeepAlive(this);
             return pagesNum;
         }
         public void SelectPage(uint pageNo)
         {
             PDF2XML.Verify(SelectPage_(docID, pageNo));
+            GC.KeepAlive(this);
         }
         public void SelectPageRange(uint firstPageNo, uint lastPageNo)
         {
             PDF2XML.Verify(SelectPageRange_(docID, firstPageNo, lastPageNo));
+            GC.KeepAlive(this);
         }
         public void RemoveSelection()
         {
             PDF2XML.Verify(RemoveSelection_(docID));
+            GC.KeepAlive(this);
         }
         /// <summary>
         /// Converts through the open handle. The page selection made with SelectPage,
@@ -281,6 +285,7 @@ public abstract class PDF2XML
         public void Convert(string outFilePath, PDF2XML.Formatting formatting, string templateFilePath = "")
         {
             PDF2XML.Verify(Convert_(docID, outFilePath, (byte)formatting, templateFilePath));
+            GC.KeepAlive(this);
         }
         public void Close()
         {
@@ -299,7 +304,10 @@ public abstract class PDF2XML
 
         /// <summary>
         /// Handle issued by the native library. Zero is reserved for "not open" and every method
-        /// passes it unchanged, so calls after Close send 0 to the library.
+        /// passes it unchanged, so calls after Close send 0 to the library. Each method that passes
+        /// it ends with GC.KeepAlive(this): when the caller holds no other reference, as in
+        /// new Document(path).Convert(...), nothing keeps the object alive once docID is read, and
+        /// the finalizer could close the handle while the native call still uses it.
         /// </summary>
         uint docID = 0;
         #endregion
